@@ -122,9 +122,9 @@ namespace DirectX_Tutorial
 						{
 							for(k = 0; k < 4; k++)
 							{
-									// Each grid row takes width*4 bytes. The height at [i, j/4]
+									// Each grid row takes width*4 bytes. The height at [j/4, i]
 									// starts at byte i*width*4 + j, low byte first.
-									highArray[(i*curLevel.width*4)+j+k] = (Byte)(curLevel.heightMap[i,j/4] >> (k*8));
+									highArray[(i*curLevel.width*4)+j+k] = (Byte)(curLevel.heightMap[j/4,i] >> (k*8));
 							}
 						}
 					}
@@ -230,7 +230,7 @@ namespace DirectX_Tutorial
 						{
 							// Mirrors the save loop: row i, column j/4 starts at byte i*width*4 +
 							// j.
-							curLevel.heightMap[i,j/4] = System.BitConverter.ToInt32(highArray,(i*curLevel.width*4)+j);
+							curLevel.heightMap[j/4,i] = System.BitConverter.ToInt32(highArray,(i*curLevel.width*4)+j);
 						}
 					}
 
@@ -456,7 +456,7 @@ namespace DirectX_Tutorial
 				{
 					for (int j = 0; j < curLevel.width; j++)
 					{
-						curLevel.heightMap[i, j] = 0;
+						curLevel.heightMap[j, i] = 0;
 					}
 				}
 				curLevel.numOfSpawnVerts = 0;
@@ -1019,7 +1019,7 @@ namespace DirectX_Tutorial
                     tmpHeight = (int) tmpHeight/(8);
 					// Rows are flipped, matching BMP storing rows bottom to top, and columns are
 					// mirrored as well.
-					curLevel.heightMap[(HEIGHT-1) - y, (WIDTH-1)-x] = tmpHeight;
+					curLevel.heightMap[(WIDTH-1)-x, (HEIGHT-1) - y] = tmpHeight;
 					if (tmpHeight < MinHeight)
 					{
 						MinHeight = tmpHeight;
