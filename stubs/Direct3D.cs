@@ -202,12 +202,9 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 
-	public class VertexBuffer : IDisposable
+	// Buffers keep nothing: the device draws nothing from them.
+	public class Resource : IDisposable
 	{
-		public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
-		{
-		}
-
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
 		}
@@ -217,17 +214,16 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 
-	public class IndexBuffer : IDisposable
+	public class VertexBuffer : Resource
+	{
+		public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
+		{
+		}
+	}
+
+	public class IndexBuffer : Resource
 	{
 		public IndexBuffer(Type typeIndexType, int numberIndices, Device device, Usage usage, Pool pool)
-		{
-		}
-
-		public void SetData(object data, int lockAtOffset, LockFlags flags)
-		{
-		}
-
-		public void Dispose()
 		{
 		}
 	}
@@ -238,7 +234,6 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			public const VertexFormats Format = VertexFormats.Position | VertexFormats.Normal | VertexFormats.Diffuse;
 			public float X, Y, Z;
-			public float Nx, Ny, Nz;
 			public int Color;
 
 			public Vector3 Position
@@ -255,19 +250,7 @@ namespace Microsoft.DirectX.Direct3D
 				}
 			}
 
-			public Vector3 Normal
-			{
-				get
-				{
-					return new Vector3(Nx, Ny, Nz);
-				}
-				set
-				{
-					Nx = value.X;
-					Ny = value.Y;
-					Nz = value.Z;
-				}
-			}
+			public Vector3 Normal { get; set; }
 		}
 	}
 

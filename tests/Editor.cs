@@ -171,6 +171,7 @@ namespace LevelEditor.Tests
 				Form.BeginInvoke((Action)(() => Application.OpenForms[Application.OpenForms.Count - 1].Close()));
 				thread.Join(1000);
 			}
+			Assert.False(thread.IsAlive, "the editor kept running once closed");
 			Assert.Null(failure);
 		}
 	}
