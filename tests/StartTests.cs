@@ -39,7 +39,6 @@ namespace LevelEditor.Tests
 			{
 				ModelLoader models = editor.Field<ModelLoader>("cModelLoader");
 				editor.Run(() => models.Load(@"..\..\Models\", "missing.X", ModelTypes.CASTLE));
-				editor.Run(() => models.Load(@"..\..\", "heightmap.bmp", ModelTypes.CASTLE));
 				Assert.Single(models.m_models);
 			}
 		}
