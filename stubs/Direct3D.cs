@@ -197,16 +197,29 @@ namespace Microsoft.DirectX.Direct3D
 			}
 		}
 
+		// Draws nothing, but refuses a call whose indices fall outside the vertices it names or
+		// outside the vertex buffer, as the runtime does.
 		public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primCount)
 		{
+			int[] indices = (int[])Indices.Data;
+			for (int i = startIndex; i < startIndex + primCount * 3; i++)
+			{
+				if (indices[i] < minVertexIndex || indices[i] >= minVertexIndex + numVertices || baseVertex + indices[i] >= streamSource.Count)
+				{
+					throw new InvalidCallException("index " + indices[i] + " is outside the vertices drawn");
+				}
+			}
 		}
 	}
 
-	// Buffers keep nothing: the device draws nothing from them.
+	// Buffers keep their size and the data last set on them.
 	public class Resource : IDisposable
 	{
+		public object Data { get; private set; }
+
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
+			Data = data;
 		}
 
 		public void Dispose()
@@ -216,8 +229,11 @@ namespace Microsoft.DirectX.Direct3D
 
 	public class VertexBuffer : Resource
 	{
+		public int Count { get; private set; }
+
 		public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
 		{
+			Count = numVerts;
 		}
 	}
 

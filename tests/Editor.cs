@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DirectX_Tutorial;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -126,12 +128,12 @@ namespace LevelEditor.Tests
 
 		/// <summary>
 		/// The panel pixel that shows a point of flat ground to the camera as it starts: looking
-		/// down from 210 above (50, 55) with a 45 degree field of view, world x to the left.
+		/// down from 210 above (50, 55) through the editor's projection, world x to the left.
 		/// </summary>
-		public static Point Ground(float x, float y)
+		public Point Ground(float x, float y)
 		{
-			double scale = Math.Tan(Math.PI / 8) * 210;
-			return new Point((int)Math.Round((1 + (50 - x) / scale) * 790 / 2), (int)Math.Round((1 - (y - 55) / scale) * 607 / 2));
+			Matrix projection = Field<Device>("device").Transform.Projection;
+			return new Point((int)Math.Round((1 + (50 - x) * projection.M11 / 210) * 790 / 2), (int)Math.Round((1 - (y - 55) * projection.M22 / 210) * 607 / 2));
 		}
 
 		/// <summary>The dialog open over the editor, once it shows.</summary>

@@ -26,13 +26,13 @@ namespace LevelEditor.Tests
 			{
 				editor.Press("slash");
 				ns_Controls.Camera camera = editor.Field<ns_Controls.Camera>("cCamera");
-				editor.Click("panel1", Editor.Ground(40, 45));
+				editor.Click("panel1", editor.Ground(40, 45));
 				Assert.Equal(new[] { Vertex(40, 45) }, Selected(editor).Distinct());
 
 				editor.Press("w");
 				Assert.Equal(50, camera.EyePos.X);
 				Assert.True(camera.EyePos.Y > 56, "W moves the camera up the screen");
-				editor.Click("panel1", Editor.Ground(40, 45));
+				editor.Click("panel1", editor.Ground(40, 45));
 				Assert.NotEqual(new[] { Vertex(40, 45) }, Selected(editor).Distinct());
 
 				float y = camera.EyePos.Y;
@@ -85,7 +85,7 @@ namespace LevelEditor.Tests
 			using (Editor editor = new Editor())
 			{
 				editor.Press("slash");
-				editor.Drag("panel1", Editor.Ground(45, 50), Editor.Ground(40, 45));
+				editor.Drag("panel1", editor.Ground(45, 50), editor.Ground(40, 45));
 				int[] inside = (from x in Enumerable.Range(40, 6) from y in Enumerable.Range(45, 6) select Vertex(x, y)).ToArray();
 				Assert.Equal(inside.OrderBy(v => v), Selected(editor).Distinct().OrderBy(v => v));
 
@@ -100,11 +100,19 @@ namespace LevelEditor.Tests
 				editor.Press("KP_Subtract");
 				Assert.True(heights[42, 47] < raised, "] and numpad - lower it");
 
-				editor.Click("panel1", Editor.Ground(20, 20), 3);
+				editor.Click("panel1", editor.Ground(20, 20), 3);
 				Assert.Equal(new[] { -1 }, Selected(editor));
 				int kept = heights[42, 47];
 				editor.Press("bracketleft");
 				Assert.Equal(kept, heights[42, 47]);
+
+				// A right click during a drag drops the selection, and the release selects nothing.
+				editor.Point("panel1", editor.Ground(45, 50));
+				UserInput.Button(1, true);
+				editor.Click("panel1", editor.Ground(40, 45), 3);
+				UserInput.Button(1, false);
+				editor.Frames();
+				Assert.Equal(new[] { -1 }, Selected(editor));
 			}
 		}
 
@@ -137,7 +145,7 @@ namespace LevelEditor.Tests
 			{
 				editor.Press("slash");
 				editor.ClickButton("SpawnArea_Button");
-				editor.Drag("panel1", Editor.Ground(10, 10), Editor.Ground(12, 13));
+				editor.Drag("panel1", editor.Ground(10, 10), editor.Ground(12, 13));
 
 				lvlformat.clvlformat level = editor.Level;
 				int[] area = (from x in Enumerable.Range(10, 3) from y in Enumerable.Range(10, 4) select Vertex(x, y)).ToArray();
@@ -159,16 +167,16 @@ namespace LevelEditor.Tests
 				editor.ClickButton("Castle_Button");
 				lvlformat.clvlformat level = editor.Level;
 				// The castle stands on the first corner of the triangle under the cursor.
-				editor.Point("panel1", Editor.Ground(30.5f, 20.5f));
+				editor.Point("panel1", editor.Ground(30.5f, 20.5f));
 				Assert.Equal(new Vector3(31, 21, 30), level.castleLoc);
-				editor.Point("panel1", Editor.Ground(20.5f, 30.5f));
+				editor.Point("panel1", editor.Ground(20.5f, 30.5f));
 				Assert.Equal(new Vector3(21, 31, 30), level.castleLoc);
 				Assert.False(level.castleSpawned);
 
-				editor.Click("panel1", Editor.Ground(20.5f, 30.5f));
+				editor.Click("panel1", editor.Ground(20.5f, 30.5f));
 				Assert.True(level.castleSpawned);
 				Assert.False(editor.Field<bool>("CastleButtonStatus"));
-				editor.Point("panel1", Editor.Ground(30.5f, 20.5f));
+				editor.Point("panel1", editor.Ground(30.5f, 20.5f));
 				Assert.Equal(new Vector3(21, 31, 30), level.castleLoc);
 				Assert.Equal(Matrix.Translation(level.castleLoc), editor.Field<Device>("device").Transform.World);
 			}

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using DirectX_Tutorial;
+using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Xunit;
 
@@ -28,18 +31,32 @@ namespace LevelEditor.Tests
 				Assert.Equal(material.Diffuse, material.Ambient);
 				Assert.Equal(0, Assert.Single(castle.m_textureIds));
 				Assert.Single(editor.Field<Textures>("cTextures").m_textures);
+
+				// The projection keeps the window's proportions.
+				Matrix projection = editor.Field<Device>("device").Transform.Projection;
+				Assert.Equal(editor.Run(() => (float)editor.Form.Width / editor.Form.Height), projection.M22 / projection.M11, 4);
 				editor.Frames();
 			}
 		}
 
 		[Fact]
-		public void AModelFileThatCannotBeReadAddsNoModel()
+		public void TheModelLoaderAddsAModelOnceWhateverItsMaterialsAndReportsOneItCannotRead()
 		{
 			using (Editor editor = new Editor())
 			{
 				ModelLoader models = editor.Field<ModelLoader>("cModelLoader");
-				editor.Run(() => models.Load(@"..\..\Models\", "missing.X", ModelTypes.CASTLE));
-				Assert.Single(models.m_models);
+				string dir = Path.GetTempPath();
+				File.WriteAllText(Path.Combine(dir, "two.X"), "xof 0303txt 0032\nMesh two {\n Material {\n  1.0;0.0;0.0;1.0;;\n }\n Material {\n  0.0;1.0;0.0;1.0;;\n }\n}\n");
+				File.WriteAllText(Path.Combine(dir, "none.X"), "xof 0303txt 0032\nMesh none {\n}\n");
+				editor.Run(() => models.Load(dir, "two.X", ModelTypes.TREE));
+				Assert.Equal(2, models.m_models.Count);
+				Assert.Equal(2, ((LEModel)models.m_models[1]).m_materials.Count);
+				editor.Run(() => models.Load(dir, "none.X", ModelTypes.TREE));
+				Assert.Equal(3, models.m_models.Count);
+
+				Exception error = editor.Run(() => Record.Exception(() => models.Load(@"..\..\Models\", "missing.X", ModelTypes.CASTLE)));
+				Assert.IsType<InvalidCallException>(error);
+				Assert.Equal(3, models.m_models.Count);
 			}
 		}
 	}

@@ -45,8 +45,6 @@ namespace DirectX_Tutorial
 				model.type = mt;
 				model.m_model = Mesh.FromFile(path, MeshFlags.Managed, d3dDevice, out mtrl);
 				
-				// A model with no materials is never added to m_models, because the add happens
-				// inside this loop.
 				for(int i=0;i<mtrl.Length;i++)
 				{
 					Material mat = mtrl[i].Material3D;
@@ -63,16 +61,15 @@ namespace DirectX_Tutorial
 					}
 
 					model.m_materials.Add(mat);
-					// The same model object is added once per material, so m_models holds it
-					// several times when a mesh has more than one.
-					m_models.Add(model);
 				}
+				m_models.Add(model);
 				
 			}
 			catch (InvalidCallException f)
 			{
-				// Only the error code is kept; the model is not added and the caller is not told.
+				// The error code is kept and the caller told; the model is not added.
 				error = f.ErrorCode;
+				throw;
 			}
 		}
 

@@ -357,6 +357,8 @@ namespace DirectX_Tutorial
                     try
                     {
                         keyb.Acquire();
+                        keys = keyb.GetCurrentKeyboardState();
+                        aLive = false;
                     }
                     catch (Microsoft.DirectX.DirectInput.InputLostException)
                     {
@@ -371,6 +373,11 @@ namespace DirectX_Tutorial
                         }
                     }
                 } while (aLive == true);
+            }
+            // The keyboard could not be got back and the program is closing.
+            if (keys == null)
+            {
+                return;
             }
 
             // Holding Shift turns the camera instead of moving it. When both are held, Up/W wins
@@ -551,6 +558,7 @@ namespace DirectX_Tutorial
 
                     // Set selected vertex
                     selectedVertices = new int[1];
+                    selectedVertices[0] = -1;
                     if (picked != -1)
                     {
                         // On a hit, the castle takes X and Y from the hit triangle's first corner
@@ -610,6 +618,7 @@ namespace DirectX_Tutorial
 
                         // Set selected vertex
                         selectedVertices = new int[1];
+                        selectedVertices[0] = -1;
                         if (picked != -1)
                         {
 							// In castle mode the click fixes the castle at its current location
@@ -663,8 +672,9 @@ namespace DirectX_Tutorial
                         Microsoft.DirectX.Direct3D.IntersectInformation ii;
                         FindHitTriangle(out picked, out ii, rayOrigin, rayDir);
 
-                        // Set last selected vertex
-                        if (picked != -1)
+                        // Set last selected vertex, unless the press picked nothing or a right
+                        // click has dropped it since
+                        if (picked != -1 && selectedVertices.Length > 0 && selectedVertices[0] != -1)
                         {
                             // Release keeps the press vertex and adds the release vertex as the
                             // opposite corner of the rectangle.
@@ -714,7 +724,7 @@ namespace DirectX_Tutorial
                     selectedVertices = new int[1];
                     selectedVertices[0] = -1;
                 }
-                else if (aButtons[0] == 0 && m_rightB)
+                else if (aButtons[1] == 0 && m_rightB)
                 {
                     m_rightB = false;
                 }
@@ -1030,6 +1040,7 @@ namespace DirectX_Tutorial
 					}
 				}
 			}
+			myBinReader.Close();
 		}
 		private void InitializeComponent()
 		{
@@ -1145,7 +1156,7 @@ namespace DirectX_Tutorial
 			// Heights run along Z, so the grid lies in the XY plane. The camera looks down the Z
 			// axis at it from 210 units, with Y as screen up.
 			cCamera = new ns_Controls.Camera(new Vector3(50f,55f,210f), new Vector3((float)50,(float)55,0), new Vector3(0, 1, 0));
-			device.Transform.Projection = Matrix.PerspectiveFovLH((float)(Math.PI / 4), this.Width / this.Height, 1f, 2500f);
+			device.Transform.Projection = Matrix.PerspectiveFovLH((float)(Math.PI / 4), (float)this.Width / this.Height, 1f, 2500f);
             device.Transform.View = Matrix.LookAtLH(cCamera.EyePos, cCamera.TargetPos, cCamera.Up);
             device.RenderState.Lighting = true;
 			// For directional lights only Direction counts; Position has no effect.
@@ -1343,8 +1354,8 @@ namespace DirectX_Tutorial
             device.Indices = ib;
 
             device.Transform.World = Matrix.Identity;
-            device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, WIDTH * HEIGHT, 0, indices.Length / 3);
-			for(int i = 0; i < cModelLoader.m_models.Count; i++)
+            device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, curLevel.width * curLevel.height, 0, indices.Length / 3);
+			for(int i = 0; i < ((LEModel)cModelLoader.m_models[0]).m_materials.Count; i++)
 			{
 				if(((LEModel)cModelLoader.m_models[0]).type == ModelTypes.CASTLE)
 				{
@@ -1360,11 +1371,12 @@ namespace DirectX_Tutorial
 					Material material = (Material)((LEModel)cModelLoader.m_models[0]).m_materials[i];
 
 					device.Material = material;
-					device.SetTexture(0, (BaseTexture)cTextures.m_textures[(int)((LEModel)cModelLoader.m_models[i]).m_textureIds[i]]);
+					device.SetTexture(0, (BaseTexture)cTextures.m_textures[(int)((LEModel)cModelLoader.m_models[0]).m_textureIds[i]]);
 					((LEModel)cModelLoader.m_models[0]).m_model.DrawSubset(i);
+					continue;
 				}
 				device.Material = (Material)((LEModel)cModelLoader.m_models[0]).m_materials[i];
-				device.SetTexture(0, (BaseTexture)cTextures.m_textures[(int)((LEModel)cModelLoader.m_models[i]).m_textureIds[i]]);
+				device.SetTexture(0, (BaseTexture)cTextures.m_textures[(int)((LEModel)cModelLoader.m_models[0]).m_textureIds[i]]);
 				((LEModel)cModelLoader.m_models[0]).m_model.DrawSubset(i);
 			}
 			// Unbinds the texture and resets the material so the next frame's terrain draws
