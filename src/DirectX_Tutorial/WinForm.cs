@@ -211,10 +211,10 @@ namespace DirectX_Tutorial
 				if((Level_Load = loadFileDialog.OpenFile()) != null)
 				{
 					Level_Load.Read(FourBytes,0,4);
-					curLevel.width = (int) System.BitConverter.ToInt32(FourBytes,0);
+					curLevel.width = System.BitConverter.ToInt32(FourBytes,0);
 
 					Level_Load.Read(FourBytes,0,4);
-					curLevel.height = (int) System.BitConverter.ToInt32(FourBytes,0);
+					curLevel.height = System.BitConverter.ToInt32(FourBytes,0);
 					curLevel.heightMap = new int[curLevel.width,curLevel.height];
 
 					byte[] highArray = new byte[curLevel.width * curLevel.height * 4];
@@ -235,20 +235,20 @@ namespace DirectX_Tutorial
 					}
 
 					Level_Load.Read(FourBytes,0,4);
-					curLevel.numOfSpawnVerts = (int) System.BitConverter.ToInt32(FourBytes,0);
+					curLevel.numOfSpawnVerts = System.BitConverter.ToInt32(FourBytes,0);
 				
 					highArray = new byte[curLevel.numOfSpawnVerts * 4];
 
 					Level_Load.Read(highArray,0,4*curLevel.numOfSpawnVerts);
 					for(i = 0; i < curLevel.numOfSpawnVerts; i++)
 					{
-						curLevel.spawnVertices.Add((int) System.BitConverter.ToInt32(highArray, i*4));
+						curLevel.spawnVertices.Add(System.BitConverter.ToInt32(highArray, i*4));
 					}
 
 					FourBytes = new byte[1];
 					Level_Load.Read(FourBytes,0,1);
 					// Any non-zero byte reads as true.
-					curLevel.castleSpawned = (bool) System.BitConverter.ToBoolean(FourBytes,0);
+					curLevel.castleSpawned = System.BitConverter.ToBoolean(FourBytes,0);
 
 					if(curLevel.castleSpawned)
 					{
@@ -1026,7 +1026,7 @@ namespace DirectX_Tutorial
 
                     // The channel sum, 0 to 765, divided by 8 gives 0 to 95. White becomes 95 and
                     // mid grey (128,128,128) becomes 48.
-                    tmpHeight = (int) tmpHeight/(8);
+                    tmpHeight = tmpHeight/8;
 					// Rows are flipped, matching BMP storing rows bottom to top, and columns are
 					// mirrored as well.
 					curLevel.heightMap[(WIDTH-1)-x, (HEIGHT-1) - y] = tmpHeight;
@@ -1155,7 +1155,7 @@ namespace DirectX_Tutorial
         {
 			// Heights run along Z, so the grid lies in the XY plane. The camera looks down the Z
 			// axis at it from 210 units, with Y as screen up.
-			cCamera = new ns_Controls.Camera(new Vector3(50f,55f,210f), new Vector3((float)50,(float)55,0), new Vector3(0, 1, 0));
+			cCamera = new ns_Controls.Camera(new Vector3(50f,55f,210f), new Vector3(50f,55f,0), new Vector3(0, 1, 0));
 			device.Transform.Projection = Matrix.PerspectiveFovLH((float)(Math.PI / 4), (float)this.Width / this.Height, 1f, 2500f);
             device.Transform.View = Matrix.LookAtLH(cCamera.EyePos, cCamera.TargetPos, cCamera.Up);
             device.RenderState.Lighting = true;
