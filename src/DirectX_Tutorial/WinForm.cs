@@ -171,7 +171,6 @@ namespace DirectX_Tutorial
 					//if castle spawned write 12  bytes
 					if(curLevel.castleSpawned)
 					{
-						highArray = new byte[4];
 						// BitConverter.GetBytes on a float gives exactly 4 bytes, so the three
 						// coordinates make up the 12 bytes announced by the flag.
 						highArray = System.BitConverter.GetBytes(curLevel.castleLoc.X);
@@ -215,7 +214,6 @@ namespace DirectX_Tutorial
 
 					Level_Load.Read(FourBytes,0,4);
 					curLevel.height = System.BitConverter.ToInt32(FourBytes,0);
-					curLevel.heightMap = new int[curLevel.width,curLevel.height];
 
 					byte[] highArray = new byte[curLevel.width * curLevel.height * 4];
 
@@ -1006,8 +1004,6 @@ namespace DirectX_Tutorial
             WIDTH = myBinReader.ReadInt32();
             HEIGHT = myBinReader.ReadInt32();
 
-            curLevel.width = WIDTH;
-            curLevel.height = HEIGHT;
             curLevel = new lvlformat.clvlformat(WIDTH,HEIGHT);
 
             // 26 bytes have been consumed so far; this skips the rest of the header up to the
