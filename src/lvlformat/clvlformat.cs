@@ -19,11 +19,11 @@ namespace lvlformat
 			// The default size is fixed at 255 by 255 regardless of any other setting.
 			width = 255;
 			height = 255;
-			heightMap = new int[255,255];
+			heightMap = new int[width,height];
 
-			for(int i=0;i<255;i++)
+			for(int i=0;i<width;i++)
 			{
-				for(int j=0;j<255;j++)
+				for(int j=0;j<height;j++)
 				{
 					this.heightMap[i,j] = 0;
 				}
